@@ -292,8 +292,8 @@ namespace lib_prog_normerel {
       if (GartaviaUsbDev != null) {
         if (deviceAttached)
         {
-          // Releases interface 1 although interface 0 was claimed in normerel_connectUSB.
-          MonoLibUsb.MonoUsbApi.ReleaseInterface (GartaviaUsbDev, 1);
+          // Releases interface 0, the one normerel_connectUSB claimed.
+          MonoLibUsb.MonoUsbApi.ReleaseInterface (GartaviaUsbDev, 0);
           GartaviaUsbDev.Close ();          // Close it!
         }
         GartaviaUsbDev = null;        // Free it!
@@ -473,9 +473,9 @@ namespace lib_prog_normerel {
 
 
       foreach (string l in lines) {
-        // An empty line throws here because l[0] is indexed before any length check. Any line not
-        // starting with ':' marks the file bad, so the next record returns -1.
-        if (l [0] != ':') {
+        // Any line not starting with ':', an empty one too, marks the file bad, so the next record
+        // returns -1.
+        if (l.Length == 0 || l [0] != ':') {
           erdat = true;
           continue;
         }
