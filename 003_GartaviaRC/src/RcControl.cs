@@ -775,12 +775,27 @@ namespace Gartavia.RC
 			conectionRc.SendMessage(Gartavia_add, Data);
 		}
 
+		/// <summary>
+		/// Cambia la velocidad del Gartavia.
+		/// </summary>
 		public void ChangeSpeed(int speed)
 		{
+			Data[0]= CMD_VEL;
+			Data[1]= (byte)speed;
+			conectionRc.SendMessage(Gartavia_add, Data);
 		}
 
+		/// <summary>
+		/// Cambia el ángulo de giro del Gartavia; el signo no cuenta.
+		/// </summary>
 		public void ChangeAngle(int angle)
 		{
+			Data[0]= CMD_RAD;
+			if (angle < 0)
+				Data[1]= (byte)(angle * (-1));
+			else
+				Data[1]= (byte)angle;
+			conectionRc.SendMessage(Gartavia_add, Data);
 		}
 
 		/// <summary>
