@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,7 +17,7 @@ namespace Gartavia.Tests
     /// <summary>The USB stand-in's settings file, frame log and memory dump (stubs/usb-devices).</summary>
     static class Devices
     {
-        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "gartavia-tests-" + Process.GetCurrentProcess().Id);
+        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "gartavia-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
         public static readonly string Log = Path.Combine(Dir, "usb.log");
         public static readonly string Memory = Path.Combine(Dir, "memory.bin");
 
@@ -47,7 +49,8 @@ namespace Gartavia.Tests
         }
     }
 
-    /// <summary>One thread with a message loop for every window, control and singleton the tests make.</summary>
+    /// <summary>One thread with a message loop for every window, control and singleton the tests make.
+    /// A program's own Application.Run ends this loop too, so the loop starts again.</summary>
     static class Ui
     {
         static Control marshal;
@@ -61,7 +64,8 @@ namespace Gartavia.Tests
                 control = new Control();
                 control.CreateControl();
                 ready.Set();
-                Application.Run();
+                while (true)
+                    try { Application.Run(); } catch (Exception e) when (!(e is ThreadAbortException)) { Console.Error.WriteLine(e); }
             });
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
@@ -94,6 +98,46 @@ namespace Gartavia.Tests
             var watch = Stopwatch.StartNew();
             Until(() => watch.ElapsedMilliseconds >= milliseconds, milliseconds + 1000);
         }
+
+        /// <summary>Answers each message box that comes up while the action runs; returns "caption: text" of each.</summary>
+        public static List<string> Answer(DialogResult answer, Action action)
+        {
+            var seen = new HashSet<Form>();
+            var boxes = new List<string>();
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToArray())
+                    if (seen.Add(box))
+                    {
+                        boxes.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                        box.DialogResult = answer;
+                    }
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Dispose(); }
+            return boxes;
+        }
+
+        /// <summary>Calls the action on the first open form of type T once it shows, while the caller's code runs.</summary>
+        public static void WhenShown<T>(Action<T> whileOpen, Action run) where T : Form
+        {
+            Exception error = null;
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Stop();
+                try { whileOpen(form); }
+                catch (Exception ex) { error = ex; }
+            };
+            timer.Start();
+            try { run(); }
+            finally { timer.Dispose(); }
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
     }
 }
 
@@ -120,6 +164,62 @@ namespace Gartavia.Tests
             lines.Add(":00000001FF");
             File.WriteAllLines(path, lines);
             return image;
+        }
+    }
+}
+
+namespace Gartavia.Tests
+{
+    /// <summary>Plays Scratch 1.4's part on localhost:42001: messages with a 4-byte big-endian length.</summary>
+    sealed class ScratchPeer : IDisposable
+    {
+        readonly System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 42001);
+        readonly List<byte> pending = new List<byte>();
+        public readonly List<string> Received = new List<string>();
+        public System.Net.Sockets.Socket Client;
+
+        public ScratchPeer()
+        {
+            listener.Server.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
+            listener.Start();
+        }
+
+        /// <summary>Takes a waiting connection and reads what came; true while a client is connected.</summary>
+        public bool Poll()
+        {
+            if (listener.Pending())
+                Client = listener.AcceptSocket();
+            while (Client != null && Client.Available > 0)
+            {
+                var buffer = new byte[Client.Available];
+                pending.AddRange(buffer.Take(Client.Receive(buffer)));
+                while (pending.Count >= 4)
+                {
+                    int length = pending[0] << 24 | pending[1] << 16 | pending[2] << 8 | pending[3];
+                    if (pending.Count < 4 + length) break;
+                    Received.Add(System.Text.Encoding.ASCII.GetString(pending.Skip(4).Take(length).ToArray()));
+                    pending.RemoveRange(0, 4 + length);
+                }
+            }
+            return Client != null;
+        }
+
+        public void Send(string message)
+        {
+            var text = System.Text.Encoding.ASCII.GetBytes(message);
+            Client.Send(new byte[] { 0, 0, (byte)(text.Length >> 8), (byte)text.Length }.Concat(text).ToArray());
+        }
+
+        public void Drop()
+        {
+            Client.Close();
+            Client = null;
+        }
+
+        public void Dispose()
+        {
+            if (Client != null) Client.Close();
+            listener.Stop();
         }
     }
 }

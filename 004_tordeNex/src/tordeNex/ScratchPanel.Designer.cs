@@ -1,4 +1,4 @@
-namespace TordeNex
+namespace tordeNex
 {
     partial class ScratchPanel
     {

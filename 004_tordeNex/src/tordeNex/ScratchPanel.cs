@@ -3,7 +3,7 @@ using Gartavia.Template.Controls;
 using Gartavia.Radio;
 using Gartavia.Template;
 using System.Net.Sockets;
-using TordeNex.Processes;
+using Gartavia.Process;
 using System;
 using System.IO;
 using System.Net;
@@ -12,7 +12,7 @@ using System.Threading;
 
 
 
-namespace TordeNex
+namespace tordeNex
 {
     public partial class ScratchPanel : SharePanel
     {
