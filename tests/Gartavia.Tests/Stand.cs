@@ -99,6 +99,17 @@ namespace Gartavia.Tests
             Until(() => watch.ElapsedMilliseconds >= milliseconds, milliseconds + 1000);
         }
 
+        /// <summary>Removes the handlers of objects of the given type from the source's events.</summary>
+        public static void Unsubscribe(object source, Type listener)
+        {
+            foreach (var field in source.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+            {
+                var handlers = (Delegate)field.GetValue(source);
+                if (handlers != null)
+                    field.SetValue(source, Delegate.Combine(handlers.GetInvocationList().Where(h => !listener.IsInstanceOfType(h.Target)).ToArray()));
+            }
+        }
+
         /// <summary>Answers each message box that comes up while the action runs; returns "caption: text" of each.</summary>
         public static List<string> Answer(DialogResult answer, Action action)
         {

@@ -42,21 +42,10 @@ namespace Gartavia.Tests
                 {
                     Thread.CurrentThread.CurrentCulture = culture;
                     Thread.CurrentThread.CurrentUICulture = uiCulture;
-                    LeaveController();
+                    // The program has one window for its whole run: a closed test window stops listening.
+                    Ui.Unsubscribe(RobotLink.GetController(), typeof(Window));
                 }
             });
-        }
-
-        /// <summary>The program has one window for its whole run: a closed test window stops listening to the controller.</summary>
-        static void LeaveController()
-        {
-            var controller = RobotLink.GetController();
-            foreach (var field in typeof(RobotLink).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-            {
-                var handlers = (Delegate)field.GetValue(controller);
-                if (handlers != null)
-                    field.SetValue(controller, Delegate.Combine(handlers.GetInvocationList().Where(h => !(h.Target is Window)).ToArray()));
-            }
         }
 
         [Fact]

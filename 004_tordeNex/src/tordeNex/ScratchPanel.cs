@@ -69,7 +69,7 @@ namespace tordeNex
                         SEN_LINE_RIGHT = buffer[p+CMD_DATA_0 + 2];
                         SEN_LINE_LEFT = buffer[p+CMD_DATA_0 + 3];
                         SEN_LIGHT = buffer[p+CMD_DATA_0 + 4];
-                        MOT_DISTANCE = (buffer[p+CMD_DATA_0 + 5] * 255) + buffer[p+CMD_DATA_0 + 6];
+                        MOT_DISTANCE = (buffer[p+CMD_DATA_0 + 5] * 256) + buffer[p+CMD_DATA_0 + 6];
                         datos_sensores = "sensor-update \"" + ScratchMessages.OBSTACLE_CENTER_RIGHT + "\" " + OBS_CENTER_RIGHT +
                                         " \"" + ScratchMessages.OBSTACLE_CENTER_LEFT + "\" " + OBS_CENTER_LEFT +
                                         " \"" + ScratchMessages.LINE_LEFT + "\" " + SEN_LINE_LEFT +

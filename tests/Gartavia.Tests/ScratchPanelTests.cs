@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Gartavia.Process;
+using tordeNex;
+using tordeNex.Example;
+using Xunit;
+
+namespace Gartavia.Tests
+{
+    public class ScratchPanelTests
+    {
+        static T Get<T>(object owner, string field)
+        {
+            return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>Opens the example host on channel 8 and runs the checks on its panel.</summary>
+        static void Host(Action<ScratchHost, ScratchPanel> whileOpen)
+        {
+            Ui.Run(() =>
+            {
+                var host = new ScratchHost();
+                var panel = Get<ScratchPanel>(host, "panel");
+                try
+                {
+                    host.Show();
+                    Get<NumericUpDown>(panel, "nudChannel").Value = 8;
+                    whileOpen(host, panel);
+                }
+                finally
+                {
+                    if (Gartavia.Radio.Radio.GetRadio().RadioIsRunning())
+                        Get<Button>(panel, "btDisconnect").PerformClick();
+                    Ui.Until(() => !Gartavia.Radio.Radio.GetRadio().RadioIsRunning());
+                    host.Dispose();
+                    // A host has one panel for its whole run: a closed test panel stops listening to the radio.
+                    Ui.Unsubscribe(Gartavia.Radio.Radio.GetRadio(), typeof(ScratchPanel));
+                }
+            });
+        }
+
+        static void Connect(ScratchPanel panel, ScratchPeer scratch)
+        {
+            Get<Button>(panel, "btConnect").PerformClick();
+            Ui.Until(() => scratch.Poll());
+        }
+
+        [Fact]
+        public void ConnectsAndDisconnects()
+        {
+            Devices.Plug();
+            Host((host, panel) =>
+            {
+                Assert.Equal(new[] { "Communications: Open Scratch with remote sensor connections enabled, then connect again." },
+                    Ui.Answer(DialogResult.OK, () => Get<Button>(panel, "btConnect").PerformClick()));
+                Ui.Until(() => Devices.LogLines().LastOrDefault() == "off");
+                Assert.Equal("on 8 2", Devices.LogLines()[0]);
+
+                using (var scratch = new ScratchPeer())
+                {
+                    Connect(panel, scratch);
+                    Assert.False(Get<Button>(panel, "btConnect").Enabled);
+                    Assert.True(Get<Button>(panel, "btDisconnect").Enabled);
+                    Get<Button>(panel, "btDisconnect").PerformClick();
+                    Assert.StartsWith("frame 01 E7", Devices.Frames().Last());
+                    Ui.Until(() => Devices.LogLines().Last() == "off");
+                    Assert.True(Get<Button>(panel, "btConnect").Enabled);
+                    Assert.False(Get<Button>(panel, "btDisconnect").Enabled);
+                }
+            });
+        }
+
+        [Fact]
+        public void SendsTheRobotsFramesToScratch()
+        {
+            Devices.Plug();
+            using (var scratch = new ScratchPeer())
+                Host((host, panel) =>
+                {
+                    Connect(panel, scratch);
+                    Ui.Until(() => scratch.Poll() && scratch.Received.Count >= 3);
+                    Assert.Contains("sensor-update \"Obstacle center right\" 10 \"Obstacle center left\" 20 \"Line left\" 0 \"Line right\" 1 \"Light\" 200 \"Distance\" 300 ", scratch.Received);
+                    Assert.Contains("sensor-update \"Obstacle side left\" 40 \"Obstacle side right\" 30 \"Temperature\" 25 \"Battery\" 90 \"Microphone\" 128 ", scratch.Received);
+                    Assert.Contains("sensor-update \"X axis\" +1.1 \"Y axis\" -1.0 \"Z axis\" +0.0 \"Motor End\" 1 ", scratch.Received);
+
+                    scratch.Send("broadcast \"stop\"");
+                    Ui.Until(() => Devices.Frames().Any());
+                    Ui.Until(() => Get<byte>(panel, "ack") == 0);
+                    Ui.Pump(300);
+                    Assert.Single(Devices.Frames());
+                });
+        }
+
+        [Fact]
+        public void TurnsScratchMessagesIntoRobotFrames()
+        {
+            Devices.Plug();
+            using (var scratch = new ScratchPeer())
+                Host((host, panel) =>
+                {
+                    Connect(panel, scratch);
+                    scratch.Send("sensor-update \"speed\" 60 \"radius\" 30 \"rotation\" 90 \"time\" 5 \"distance\" 20 \"axis\" wheel \"frequency\" 440");
+                    Ui.Pump(150);
+                    scratch.Send("broadcast \"dance\"");
+                    Ui.Pump(150);
+                    scratch.Send("broadcast \"go\"");
+                    Ui.Until(() => Devices.Frames().Any());
+                    Assert.Equal("frame 01 E1 3C 19 05 14 00 1E 8D", Devices.Frames()[0]);
+                    Ui.Until(() => Devices.Frames().Length == 2, 3000);
+                    Assert.Equal("frame 01 F1 3C 19 05 14 00 1E 8D", Devices.Frames()[1]);
+                });
+        }
+
+        [Fact]
+        public void AsksBeforeClosingARunningRadio()
+        {
+            Devices.Plug();
+            using (var scratch = new ScratchPeer())
+                Host((host, panel) =>
+                {
+                    Connect(panel, scratch);
+                    var question = "Communications: The radio link is still running.\r\nClose it anyway?";
+                    Assert.Equal(new[] { question }, Ui.Answer(DialogResult.No, () => host.Close()));
+                    Assert.True(host.Visible);
+                    Assert.Equal(new[] { question }, Ui.Answer(DialogResult.Yes, () => host.Close()));
+                    Assert.True(host.IsDisposed);
+                    Ui.Until(() => Devices.LogLines().Last() == "off");
+                });
+        }
+
+        [Fact]
+        public void ProgramsTheFirmwareWithTheChannel()
+        {
+            Devices.Plug();
+            string hex = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ScratchPanel).Assembly.CodeBase).LocalPath), "tordenex.hex");
+            DialogResult result = DialogResult.None;
+            Host((host, panel) =>
+            {
+                // Under the test host, Application.StartupPath is the host's folder: point at the program's own copy.
+                typeof(ScratchPanel).GetField("chFile1", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, hex);
+                Get<NumericUpDown>(panel, "nudChannel").Value = 21;
+                Ui.WhenShown<ProgramProcessForm>(dialog => dialog.FormClosed += (s, e) => result = dialog.DialogResult,
+                    () => Get<Button>(panel, "btProgram").PerformClick());
+            });
+            Assert.Equal(DialogResult.OK, result);
+            var lines = File.ReadAllLines(hex);
+            int address = lines.Skip(1).Take(562).Sum(l => Convert.ToInt32(l.Substring(1, 2), 16));
+            var memory = File.ReadAllBytes(Devices.Memory);
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 0, 21, 0 }, memory.Skip(address).Take(11).ToArray());
+            Assert.Equal(0xFF, memory[address + 11 + 1]);
+        }
+    }
+}
