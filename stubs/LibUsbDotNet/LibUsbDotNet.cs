@@ -101,37 +101,45 @@ namespace LibUsbDotNet
         }
     }
 
-    public class UsbEndpointReader
+    /// <summary>A bulk endpoint of an open device.</summary>
+    public abstract class UsbEndpointBase
     {
         private readonly MonoUsbDeviceHandle handle;
         private readonly byte endpoint;
 
-        internal UsbEndpointReader(MonoUsbDeviceHandle handle, byte endpoint)
+        internal UsbEndpointBase(MonoUsbDeviceHandle handle, byte endpoint)
         {
             this.handle = handle;
             this.endpoint = endpoint;
         }
 
-        public ErrorCode Read(byte[] buffer, int timeout, out int transferLength)
+        protected ErrorCode Transfer(byte[] buffer, int timeout, out int transferLength)
         {
             return (ErrorCode)MonoUsbApi.BulkTransfer(handle, endpoint, buffer, buffer.Length, out transferLength, timeout);
         }
     }
 
-    public class UsbEndpointWriter
+    public class UsbEndpointReader : UsbEndpointBase
     {
-        private readonly MonoUsbDeviceHandle handle;
-        private readonly byte endpoint;
-
-        internal UsbEndpointWriter(MonoUsbDeviceHandle handle, byte endpoint)
+        internal UsbEndpointReader(MonoUsbDeviceHandle handle, byte endpoint) : base(handle, endpoint)
         {
-            this.handle = handle;
-            this.endpoint = endpoint;
+        }
+
+        public ErrorCode Read(byte[] buffer, int timeout, out int transferLength)
+        {
+            return Transfer(buffer, timeout, out transferLength);
+        }
+    }
+
+    public class UsbEndpointWriter : UsbEndpointBase
+    {
+        internal UsbEndpointWriter(MonoUsbDeviceHandle handle, byte endpoint) : base(handle, endpoint)
+        {
         }
 
         public ErrorCode Write(byte[] buffer, int timeout, out int transferLength)
         {
-            return (ErrorCode)MonoUsbApi.BulkTransfer(handle, endpoint, buffer, buffer.Length, out transferLength, timeout);
+            return Transfer(buffer, timeout, out transferLength);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Gartavia.Process;
 using tordeNex;
@@ -12,28 +11,23 @@ namespace Gartavia.Tests
 {
     public class ScratchPanelTests
     {
-        static T Get<T>(object owner, string field)
-        {
-            return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
         /// <summary>Opens the example host on channel 8 and runs the checks on its panel.</summary>
         static void Host(Action<ScratchHost, ScratchPanel> whileOpen)
         {
             Ui.Run(() =>
             {
                 var host = new ScratchHost();
-                var panel = Get<ScratchPanel>(host, "panel");
+                var panel = host.Field<ScratchPanel>("panel");
                 try
                 {
                     host.Show();
-                    Get<NumericUpDown>(panel, "nudChannel").Value = 8;
+                    panel.Field<NumericUpDown>("nudChannel").Value = 8;
                     whileOpen(host, panel);
                 }
                 finally
                 {
                     if (Gartavia.Radio.Radio.GetRadio().RadioIsRunning())
-                        Get<Button>(panel, "btDisconnect").PerformClick();
+                        panel.Press("btDisconnect");
                     Ui.Until(() => !Gartavia.Radio.Radio.GetRadio().RadioIsRunning());
                     host.Dispose();
                     // A host has one panel for its whole run: a closed test panel stops listening to the radio.
@@ -44,7 +38,7 @@ namespace Gartavia.Tests
 
         static void Connect(ScratchPanel panel, ScratchPeer scratch)
         {
-            Get<Button>(panel, "btConnect").PerformClick();
+            panel.Press("btConnect");
             Ui.Until(() => scratch.Poll());
         }
 
@@ -55,20 +49,20 @@ namespace Gartavia.Tests
             Host((host, panel) =>
             {
                 Assert.Equal(new[] { "Communications: Open Scratch with remote sensor connections enabled, then connect again." },
-                    Ui.Answer(DialogResult.OK, () => Get<Button>(panel, "btConnect").PerformClick()));
+                    Ui.Answer(DialogResult.OK, () => panel.Press("btConnect")));
                 Ui.Until(() => Devices.LogLines().LastOrDefault() == "off");
                 Assert.Equal("on 8 2", Devices.LogLines()[0]);
 
                 using (var scratch = new ScratchPeer())
                 {
                     Connect(panel, scratch);
-                    Assert.False(Get<Button>(panel, "btConnect").Enabled);
-                    Assert.True(Get<Button>(panel, "btDisconnect").Enabled);
-                    Get<Button>(panel, "btDisconnect").PerformClick();
+                    Assert.False(panel.Field<Button>("btConnect").Enabled);
+                    Assert.True(panel.Field<Button>("btDisconnect").Enabled);
+                    panel.Press("btDisconnect");
                     Assert.StartsWith("frame 01 E7", Devices.Frames().Last());
                     Ui.Until(() => Devices.LogLines().Last() == "off");
-                    Assert.True(Get<Button>(panel, "btConnect").Enabled);
-                    Assert.False(Get<Button>(panel, "btDisconnect").Enabled);
+                    Assert.True(panel.Field<Button>("btConnect").Enabled);
+                    Assert.False(panel.Field<Button>("btDisconnect").Enabled);
                 }
             });
         }
@@ -88,7 +82,7 @@ namespace Gartavia.Tests
 
                     scratch.Send("broadcast \"stop\"");
                     Ui.Until(() => Devices.Frames().Any());
-                    Ui.Until(() => Get<byte>(panel, "ack") == 0);
+                    Ui.Until(() => panel.Field<byte>("ack") == 0);
                     Ui.Pump(300);
                     Assert.Single(Devices.Frames());
                 });
@@ -135,15 +129,14 @@ namespace Gartavia.Tests
         public void ProgramsTheFirmwareWithTheChannel()
         {
             Devices.Plug();
-            string hex = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ScratchPanel).Assembly.CodeBase).LocalPath), "tordenex.hex");
+            string hex = null;
             DialogResult result = DialogResult.None;
             Host((host, panel) =>
             {
-                // Under the test host, Application.StartupPath is the host's folder: point at the program's own copy.
-                typeof(ScratchPanel).GetField("chFile1", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, hex);
-                Get<NumericUpDown>(panel, "nudChannel").Value = 21;
+                hex = panel.UseProgramsFirmware("chFile1");
+                panel.Field<NumericUpDown>("nudChannel").Value = 21;
                 Ui.WhenShown<ProgramProcessForm>(dialog => dialog.FormClosed += (s, e) => result = dialog.DialogResult,
-                    () => Get<Button>(panel, "btProgram").PerformClick());
+                    () => panel.Press("btProgram"));
             });
             Assert.Equal(DialogResult.OK, result);
             var lines = File.ReadAllLines(hex);

@@ -234,3 +234,29 @@ namespace Gartavia.Tests
         }
     }
 }
+
+namespace Gartavia.Tests
+{
+    /// <summary>The windows' controls and settings are private fields, as the designer made them.</summary>
+    static class Fields
+    {
+        public static T Field<T>(this object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public static void Press(this object owner, string button)
+        {
+            owner.Field<Button>(button).PerformClick();
+        }
+
+        /// <summary>Under the test host, Application.StartupPath is the host's folder: the firmware
+        /// path is pointed at the program's own tordenex.hex. Returns that path.</summary>
+        public static string UseProgramsFirmware(this object owner, string field)
+        {
+            string hex = Path.Combine(Path.GetDirectoryName(new Uri(owner.GetType().Assembly.CodeBase).LocalPath), "tordenex.hex");
+            owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, hex);
+            return hex;
+        }
+    }
+}

@@ -14,16 +14,6 @@ namespace Gartavia.Tests
 {
     public class TordeNexTests
     {
-        static T Get<T>(object owner, string field)
-        {
-            return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        static void Click(Window window, string button)
-        {
-            Get<Button>(window, button).PerformClick();
-        }
-
         /// <summary>Starts the program through Program.Main and runs the checks while its window is open.</summary>
         static void Start(Action<Window> whileOpen)
         {
@@ -61,14 +51,14 @@ namespace Gartavia.Tests
             {
                 Start(window =>
                 {
-                    Assert.True(Get<ToolStripMenuItem>(window, "tsEnglish").Checked);
-                    Assert.False(Get<ToolStripMenuItem>(window, "tsSpanish").Checked);
-                    Assert.Equal("Connect to channel 8", Get<Button>(window, "btConnect").Text);
-                    Get<NumericUpDown>(window, "nudChannel").Value = 12;
-                    Assert.Equal("Connect to channel 12", Get<Button>(window, "btConnect").Text);
-                    Assert.Equal(8, Get<ImageList>(window, "batteryState").Images.Count);
-                    Assert.Equal(3, Get<ImageList>(window, "gartaviaState").Images.Count);
-                    Assert.Equal(4, Get<ImageList>(window, "imagButton").Images.Count);
+                    Assert.True(window.Field<ToolStripMenuItem>("tsEnglish").Checked);
+                    Assert.False(window.Field<ToolStripMenuItem>("tsSpanish").Checked);
+                    Assert.Equal("Connect to channel 8", window.Field<Button>("btConnect").Text);
+                    window.Field<NumericUpDown>("nudChannel").Value = 12;
+                    Assert.Equal("Connect to channel 12", window.Field<Button>("btConnect").Text);
+                    Assert.Equal(8, window.Field<ImageList>("batteryState").Images.Count);
+                    Assert.Equal(3, window.Field<ImageList>("gartaviaState").Images.Count);
+                    Assert.Equal(4, window.Field<ImageList>("imagButton").Images.Count);
                 });
                 Assert.Equal("project", File.ReadAllText(Path.Combine(documents, "robot", "drive.sb")));
             }
@@ -84,17 +74,17 @@ namespace Gartavia.Tests
         {
             Devices.Plug(robot: false);
             Start(window => Assert.Equal(new[] { "Language: The new language is used the next time the program starts. Close it now?" },
-                Ui.Answer(DialogResult.Yes, () => Get<ToolStripMenuItem>(window, "tsSpanish").PerformClick())));
+                Ui.Answer(DialogResult.Yes, () => window.Field<ToolStripMenuItem>("tsSpanish").PerformClick())));
             Start(window =>
             {
                 Assert.Equal("es-ES", CultureInfo.CurrentUICulture.Name);
-                Assert.True(Get<ToolStripMenuItem>(window, "tsSpanish").Checked);
-                Assert.Equal("Conectar al canal 8", Get<Button>(window, "btConnect").Text);
-                Assert.Equal("Desconectar", Get<Button>(window, "btDisconnect").Text);
-                Assert.Equal("Desconectado", Get<Label>(window, "lbConnected").Text);
-                Ui.Answer(DialogResult.Yes, () => Get<ToolStripMenuItem>(window, "tsEnglish").PerformClick());
+                Assert.True(window.Field<ToolStripMenuItem>("tsSpanish").Checked);
+                Assert.Equal("Conectar al canal 8", window.Field<Button>("btConnect").Text);
+                Assert.Equal("Desconectar", window.Field<Button>("btDisconnect").Text);
+                Assert.Equal("Desconectado", window.Field<Label>("lbConnected").Text);
+                Ui.Answer(DialogResult.Yes, () => window.Field<ToolStripMenuItem>("tsEnglish").PerformClick());
             });
-            Start(window => Assert.True(Get<ToolStripMenuItem>(window, "tsEnglish").Checked));
+            Start(window => Assert.True(window.Field<ToolStripMenuItem>("tsEnglish").Checked));
         }
 
         [Fact]
@@ -103,8 +93,8 @@ namespace Gartavia.Tests
             Devices.Plug(robot: false);
             Start(window =>
             {
-                var connected = Get<Label>(window, "lbConnected");
-                var battery = Get<Label>(window, "lbBattery");
+                var connected = window.Field<Label>("lbConnected");
+                var battery = window.Field<Label>("lbBattery");
                 Ui.Pump(1200); // the controller, older than this window, sees the robot unplugged
                 Devices.Plug(battery: 640);
                 Ui.Until(() => connected.Text == "Connected");
@@ -124,18 +114,18 @@ namespace Gartavia.Tests
             using (var scratch = new ScratchPeer())
                 Start(window =>
                 {
-                    Click(window, "btConnect");
+                    window.Press("btConnect");
                     Assert.Equal("on 8 1", Devices.LogLines()[0]);
-                    Assert.False(Get<Button>(window, "btConnect").Enabled);
-                    Assert.True(Get<Button>(window, "btDisconnect").Enabled);
+                    Assert.False(window.Field<Button>("btConnect").Enabled);
+                    Assert.True(window.Field<Button>("btDisconnect").Enabled);
                     Ui.Until(() => scratch.Poll() && scratch.Received.Any(m => m.Contains("\"Distance\" 300")) && scratch.Received.Any(m => m.Contains("+1.2")));
                     Assert.Contains("sensor-update \"Obstacle center left\" 20 \"Obstacle center right\" 10 \"Obstacle side left\" 40 \"Obstacle side right\" 30 \"Line right\" 1 \"Line left\" 0 \"Light\" 200 \"Distance\" 300 \"Microphone\" 128 ", scratch.Received);
                     Assert.Contains("sensor-update \"X axis\" +1.2 \"Y axis\" -1.1 \"Z axis\" 0.0 ", scratch.Received);
 
-                    Click(window, "btDisconnect");
+                    window.Press("btDisconnect");
                     Assert.Equal("off", Devices.LogLines().Last());
-                    Assert.True(Get<Button>(window, "btConnect").Enabled);
-                    Assert.False(Get<Button>(window, "btDisconnect").Enabled);
+                    Assert.True(window.Field<Button>("btConnect").Enabled);
+                    Assert.False(window.Field<Button>("btDisconnect").Enabled);
                 });
         }
 
@@ -146,7 +136,7 @@ namespace Gartavia.Tests
             using (var scratch = new ScratchPeer())
                 Start(window =>
                 {
-                    Click(window, "btConnect");
+                    window.Press("btConnect");
                     Ui.Until(() => scratch.Poll());
                     scratch.Send("sensor-update \"speed\" 60 \"radius\" 30 \"rotation\" 90 \"time\" 5 \"distance\" 20 \"axis\" wheel \"frequency\" 440");
                     Ui.Until(() => Devices.Frames().Length == 1);
@@ -171,12 +161,12 @@ namespace Gartavia.Tests
             using (var scratch = new ScratchPeer())
                 Start(window =>
                 {
-                    Click(window, "btConnect");
+                    window.Press("btConnect");
                     Ui.Until(() => scratch.Poll());
                     var first = scratch.Client;
                     scratch.Drop();
                     Ui.Until(() => scratch.Poll() && scratch.Client != first);
-                    Assert.False(Get<Button>(window, "btConnect").Enabled);
+                    Assert.False(window.Field<Button>("btConnect").Enabled);
                 });
         }
 
@@ -187,9 +177,9 @@ namespace Gartavia.Tests
             Start(window =>
             {
                 Assert.Equal(new[] { "Communications: Open Scratch with remote sensor connections enabled, then connect again." },
-                    Ui.Answer(DialogResult.OK, () => Click(window, "btConnect")));
+                    Ui.Answer(DialogResult.OK, () => window.Press("btConnect")));
                 Assert.Equal(new[] { "on 8 1", "off" }, Devices.LogLines());
-                Assert.True(Get<Button>(window, "btConnect").Enabled);
+                Assert.True(window.Field<Button>("btConnect").Enabled);
             });
         }
 
@@ -197,16 +187,15 @@ namespace Gartavia.Tests
         public void ProgramsTheFirmwareWithTheChannel()
         {
             Devices.Plug();
-            string hex = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Window).Assembly.CodeBase).LocalPath), "tordenex.hex");
+            string hex = null;
             string temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "mOproj", "Temp");
             DialogResult result = DialogResult.None;
             Start(window =>
             {
-                // Under the test host, Application.StartupPath is the host's folder: point at the program's own copy.
-                window.GetType().GetField("hexFile1", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, hex);
-                Get<NumericUpDown>(window, "nudChannel").Value = 21;
+                hex = window.UseProgramsFirmware("hexFile1");
+                window.Field<NumericUpDown>("nudChannel").Value = 21;
                 Ui.WhenShown<ProgramProcessForm>(dialog => dialog.FormClosed += (s, e) => result = dialog.DialogResult,
-                    () => Click(window, "btProgram"));
+                    () => window.Press("btProgram"));
             });
             Assert.Equal(DialogResult.OK, result);
             Assert.False(Directory.Exists(temp));
