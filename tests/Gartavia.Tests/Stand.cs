@@ -25,6 +25,7 @@ namespace Gartavia.Tests
         {
             Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("USB_DEVICES_CONF", Path.Combine(Dir, "usb.conf"));
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Dir, true);
         }
 
         /// <summary>Robot frames: B5 obstacles 10/20, lines 1/0, light 200, distance 1*256+44;
