@@ -17,15 +17,15 @@ namespace Gartavia.Tests
     /// <summary>The USB stand-in's settings file, frame log and memory dump (stubs/usb-devices).</summary>
     static class Devices
     {
-        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "gartavia-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
+        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "gartavia-tests");
         public static readonly string Log = Path.Combine(Dir, "usb.log");
         public static readonly string Memory = Path.Combine(Dir, "memory.bin");
 
         static Devices()
         {
+            if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
             Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("USB_DEVICES_CONF", Path.Combine(Dir, "usb.conf"));
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Dir, true);
         }
 
         /// <summary>Robot frames: B5 obstacles 10/20, lines 1/0, light 200, distance 1*256+44;
