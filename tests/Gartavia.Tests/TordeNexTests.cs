@@ -212,5 +212,18 @@ namespace Gartavia.Tests
                 address += count;
             }
         }
+
+        [Fact]
+        public void ProgrammingWithoutTheRobotSaysSo()
+        {
+            Devices.Plug(robot: false);
+            Start(window =>
+            {
+                window.UseProgramsFirmware("hexFile1");
+                Assert.Equal(new[] { "Programming the robot...: Plug the robot in by USB and try again." },
+                    Ui.Answer(DialogResult.OK, () => window.Press("btProgram")));
+                Assert.False(Application.OpenForms.OfType<ProgramProcessForm>().Any());
+            });
+        }
     }
 }
