@@ -38,6 +38,12 @@ namespace Gartavia.Tests
             });
         }
 
+        static void Connect(Window window, ScratchPeer scratch)
+        {
+            window.Press("btConnect");
+            Ui.Until(() => scratch.Poll());
+        }
+
         [Fact]
         public void StartsInTheSavedLanguageAndNamesTheChannel()
         {
@@ -136,8 +142,7 @@ namespace Gartavia.Tests
             using (var scratch = new ScratchPeer())
                 Start(window =>
                 {
-                    window.Press("btConnect");
-                    Ui.Until(() => scratch.Poll());
+                    Connect(window, scratch);
                     scratch.Send("sensor-update \"speed\" 60 \"radius\" 30 \"rotation\" 90 \"time\" 5 \"distance\" 20 \"axis\" wheel \"frequency\" 440");
                     Ui.Until(() => Devices.Frames().Length == 1);
                     Assert.Equal("frame 02 00 3C 19 05 14 00 1E 8D", Devices.Frames()[0]);
@@ -161,8 +166,7 @@ namespace Gartavia.Tests
             using (var scratch = new ScratchPeer())
                 Start(window =>
                 {
-                    window.Press("btConnect");
-                    Ui.Until(() => scratch.Poll());
+                    Connect(window, scratch);
                     var first = scratch.Client;
                     scratch.Drop();
                     Ui.Until(() => scratch.Poll() && scratch.Client != first);

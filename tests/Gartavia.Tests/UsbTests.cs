@@ -74,16 +74,23 @@ namespace Gartavia.Tests
             Assert.False(new progmow2().UpdateBatFirm());
         }
 
+        /// <summary>A programmer that found the robot on USB and records the progress it reports.</summary>
+        static progmow2 AttachedRobot(List<int> progress)
+        {
+            var robot = new progmow2();
+            robot.Progress += (s, e) => progress.Add(e.Progress);
+            Assert.True(robot.UpdateBatFirm());
+            return robot;
+        }
+
         [Fact]
         public void ProgramsAndVerifiesAHexFile()
         {
             Devices.Plug();
             string path = Path.Combine(Devices.Dir, "good.hex");
             byte[] image = Hex.Write(path, 40);
-            var robot = new progmow2();
             var progress = new List<int>();
-            robot.Progress += (s, e) => progress.Add(e.Progress);
-            Assert.True(robot.UpdateBatFirm());
+            var robot = AttachedRobot(progress);
 
             Assert.True(robot.ProgGartavia(path));
 
@@ -106,10 +113,8 @@ namespace Gartavia.Tests
             else
                 lines.Insert(2, "");
             File.WriteAllLines(path, lines);
-            var robot = new progmow2();
             var progress = new List<int>();
-            robot.Progress += (s, e) => progress.Add(e.Progress);
-            Assert.True(robot.UpdateBatFirm());
+            var robot = AttachedRobot(progress);
 
             Assert.False(robot.ProgGartavia(path));
             Assert.Equal(105, progress.Last());
