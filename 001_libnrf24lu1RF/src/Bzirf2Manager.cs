@@ -84,7 +84,8 @@ namespace lib_nrf24lu1_RF
                 }
                 catch
                 {
-                    // no proper usb device was found
+                    // no proper usb device was found; one that opened is closed again
+                    CloseUsb();
                     USBdongleconected = false;
                 }
             }
@@ -157,8 +158,9 @@ namespace lib_nrf24lu1_RF
         private int RF_enviar(byte[] Data)
         {
             int bytesWritten = 0;
-            endpoint_w.Write(Data, 1000, out bytesWritten);
-            return 0;
+            ErrorCode ec = endpoint_w.Write(Data, 1000, out bytesWritten);
+            if (ec == ErrorCode.None) return 0;
+            else return 1;
         }
 
         // read a frame from the device, if any
@@ -167,10 +169,11 @@ namespace lib_nrf24lu1_RF
             int bread = 0;
             int i = 0;
             bread = 0;
+            ErrorCode ec = ErrorCode.None;
             
             // Any exception from the read is treated the same as an empty read: no frame is
             // reported.
-            try { endpoint_r.Read(usbCmd_, 1000, out bread); }
+            try { ec = endpoint_r.Read(usbCmd_, 1000, out bread); }
             catch { }
             if (bread > 0)
             {
@@ -183,6 +186,9 @@ namespace lib_nrf24lu1_RF
             else
             {
                 outarray = null;
+                // A read error other than a timeout (the dongle unplugged) answers at once, so it
+                // is told apart (2) and ends the reader thread rather than spinning it.
+                if (ec != ErrorCode.None && ec != ErrorCode.IoTimedOut) return 2;
                 return 0;
             }
         }
@@ -289,21 +295,26 @@ namespace lib_nrf24lu1_RF
                         // Read waits up to 1000 ms and then yields zero bytes. The flag is
                         // therefore rechecked at least about once a second, even when no frames
                         // arrive.
-                        if (manager.TryReceive(out outarray) == 1) CallBackMethod(outarray);     
+                        UInt32 received = manager.TryReceive(out outarray);
+                        if (received == 1) CallBackMethod(outarray);
+                        else if (received == 2) break;
                     }
                 }
                 catch (ThreadAbortException)
                 {
                     // Reached when the finalizer aborts the thread, so the radio still gets the
-                    // off command.
+                    // off command and the device is closed.
                     manager.RF_desconectar();
+                    manager.CloseUsb();
                 }
                 // Normal exit after RequestStop. The radio is switched off here, while the abort
-                // path does it in the catch above.
+                // path does it in the catch above. Either way the device is closed, so the next
+                // Start opens it again.
                 if (_shouldStop == true) // User wants to Stop the Watch operation
                 {
                     manager.RF_desconectar();
                 }
+                manager.CloseUsb();
             }
 
             public bool RequestStop()
@@ -336,7 +347,7 @@ namespace lib_nrf24lu1_RF
         /// The frame is then forwarded to the RF, sent to another device by a PTX packet.
         /// </summary>
         /// <param name="Data">Data to send. Data has to be 32 bytes array.</param>
-        /// <returns>0 if sent, 3 if the RF module is not running.</returns>
+        /// <returns>0 if sent, 1 if the dongle did not take it, 3 if the RF module is not running.</returns>
        
         public int Send(byte[] Data)
         {
@@ -364,11 +375,11 @@ namespace lib_nrf24lu1_RF
             InitUsb();
             if (USBdongleconected == true)
             {
-                pa = new PICAsync(new CallBack(NewUSBIntData), this);
                 // A second reader thread is never started while one is alive. Start then returns
-                // false, even though the USB device stays open.
+                // false, even though the USB device stays open, and pa stays the running thread's.
                 if ((IntThread == null) || (IntThread.IsAlive == false))
                 {
+                    pa = new PICAsync(new CallBack(NewUSBIntData), this);
                     // The thread starts only if the on command was written successfully.
                     if (pa.RequestStart(canal, dir))
                     {
@@ -396,8 +407,8 @@ namespace lib_nrf24lu1_RF
         {
             if (IntThread != null)
             {
-                // Only raises the flag. The thread ends, and sends the off command, after its
-                // current read finishes.
+                // Only raises the flag. The thread ends, sends the off command and closes the
+                // device, after its current read finishes.
                 return pa.RequestStop();
             }
             else return false;

@@ -8,8 +8,8 @@ using MonoLibUsb;
 
 namespace LibUsbDotNet.Main
 {
-    /// <summary>A transfer's result: None, or the libusb error code.</summary>
-    public enum ErrorCode { None = 0 }
+    /// <summary>A transfer's result: None, or the libusb error code (IoTimedOut is libusb's timeout).</summary>
+    public enum ErrorCode { None = 0, IoTimedOut = -7 }
 
     public enum ReadEndpointID : byte { Ep01 = 0x81 }
 
@@ -113,8 +113,11 @@ namespace LibUsbDotNet
             this.endpoint = endpoint;
         }
 
+        /// <summary>A closed device answers as one that is gone (libusb's NO_DEVICE).</summary>
         protected ErrorCode Transfer(byte[] buffer, int timeout, out int transferLength)
         {
+            transferLength = 0;
+            if (!handle.IsOpen) return (ErrorCode)(-4);
             return (ErrorCode)MonoUsbApi.BulkTransfer(handle, endpoint, buffer, buffer.Length, out transferLength, timeout);
         }
     }

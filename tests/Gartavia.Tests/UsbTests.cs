@@ -24,6 +24,7 @@ namespace Gartavia.Tests
 
                 Assert.Equal(3, manager.Send(new byte[] { 0xFF, 0x01, 0xE1 }));
                 Assert.True(manager.Start(8, 2));
+                Assert.False(manager.Start(8, 2));
                 Assert.Equal("on 8 2", Devices.LogLines().Last());
                 Assert.Equal(0, manager.Send(new byte[] { 0xFF, 0x01, 0xE1, 0x32 }));
                 Assert.Equal("frame 01 E1 32", Devices.Frames().Last());
@@ -39,6 +40,20 @@ namespace Gartavia.Tests
                 Ui.Until(() => !manager.RFIsRunning());
                 Assert.Equal("off", Devices.LogLines().Last());
                 Assert.Equal(3, manager.Send(new byte[] { 0xFF, 0x01, 0xE1 }));
+            });
+        }
+
+        [Fact]
+        public void UnpluggingTheDongleFailsSendsAndEndsTheRadio()
+        {
+            Devices.Plug();
+            Ui.Run(() =>
+            {
+                var manager = new Bzirf2Manager();
+                Assert.True(manager.Start(8, 2));
+                Devices.Plug(dongle: false);
+                Assert.NotEqual(0, manager.Send(new byte[] { 0xFF, 0x01, 0xE1 }));
+                Ui.Until(() => !manager.RFIsRunning());
             });
         }
 
