@@ -504,9 +504,9 @@ namespace Gartavia.RC
 		/// </summary>
 		public bool GartaviaActive()
 		{
-			// The buffer is sent exactly as the last command left it, so this check also repeats
-			// that command's bytes.
-			int response= conectionRc.SendMessage(Gartavia_add, Data);
+			// A frame with no command (all zero), so the check repeats none of the last command's
+			// bytes.
+			int response= conectionRc.SendMessage(Gartavia_add, new byte[Data.Length]);
 			if (response == 0)
 				return true;
 			else
@@ -886,9 +886,9 @@ namespace Gartavia.RC
 		public void SoundStart(decimal frecuency)
 		{
 			Data[0]= CMD_BUZZER_ON;
-			// Casting a decimal to byte throws OverflowException outside 0..255, and fractions are
-			// truncated. For example, 100.7 is sent as 100.
-			Data[1]= (byte)frecuency;
+			// The byte holds 0..255: a frequency outside is sent as the nearest end, and fractions
+			// are truncated. For example, 100.7 is sent as 100 and 440 as 255.
+			Data[1]= (byte)Math.Min(Math.Max(frecuency, 0), 255);
 			conectionRc.SendMessage(Gartavia_add, Data);
 			sound= DigitalState.On;
 		}

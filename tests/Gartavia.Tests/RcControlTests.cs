@@ -35,8 +35,8 @@ namespace Gartavia.Tests
                 rc = Connected();
                 Assert.Equal("on 8 2", Devices.LogLines()[0]);
                 Assert.StartsWith("frame 01 B2", Devices.LogLines()[1]);
-                Assert.True(rc.GartaviaActive());
                 rc.FrontLightOn();
+                Assert.Equal(new[] { "00 00" }, Sent(() => Assert.True(rc.GartaviaActive())));
 
                 rc.Disconnect();
                 Ui.Until(() => Devices.LogLines().Last() == "off");
@@ -81,6 +81,7 @@ namespace Gartavia.Tests
                 Assert.Equal(DigitalState.On, rc.Sound);
                 Assert.Equal(new[] { "A9 64" }, Sent(() => rc.SoundStop()));
                 Assert.Equal(DigitalState.Off, rc.Sound);
+                Assert.Equal(new[] { "A8 FF" }, Sent(() => rc.SoundStart(440)));
                 Sent(() => rc.CameraStart(10, 3));
                 Assert.StartsWith("frame 01 BA 0A 03", Devices.Frames().Last());
                 rc.Disconnect();
