@@ -129,21 +129,23 @@ namespace Gartavia.Tests
         public void ProgramsTheFirmwareWithTheChannel()
         {
             Devices.Plug();
-            string hex = null;
+            string hex = null, generated = null;
             DialogResult result = DialogResult.None;
             Host((host, panel) =>
             {
                 hex = panel.UseProgramsFirmware("chFile1");
+                generated = panel.Field<string>("chFile2");
                 panel.Field<NumericUpDown>("nudChannel").Value = 21;
                 Ui.WhenShown<ProgramProcessForm>(dialog => dialog.FormClosed += (s, e) => result = dialog.DialogResult,
                     () => panel.Press("btProgram"));
             });
             Assert.Equal(DialogResult.OK, result);
             var lines = File.ReadAllLines(hex);
+            Assert.Equal(lines.Skip(564).Take(2), File.ReadAllLines(generated).Skip(564));
             int address = lines.Skip(1).Take(562).Sum(l => Convert.ToInt32(l.Substring(1, 2), 16));
             var memory = File.ReadAllBytes(Devices.Memory);
-            Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 0, 21, 0 }, memory.Skip(address).Take(11).ToArray());
-            Assert.Equal(0xFF, memory[address + 11 + 1]);
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 0, 21, 0, 0, 0 }, memory.Skip(address).Take(13).ToArray());
+            Assert.Equal(0xFF, memory[address + 13]);
         }
     }
 }

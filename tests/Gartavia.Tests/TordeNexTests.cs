@@ -192,20 +192,25 @@ namespace Gartavia.Tests
         {
             Devices.Plug();
             string hex = null;
+            string[] generated = null;
             string temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "mOproj", "Temp");
             DialogResult result = DialogResult.None;
             Start(window =>
             {
                 hex = window.UseProgramsFirmware("hexFile1");
                 window.Field<NumericUpDown>("nudChannel").Value = 21;
-                Ui.WhenShown<ProgramProcessForm>(dialog => dialog.FormClosed += (s, e) => result = dialog.DialogResult,
-                    () => window.Press("btProgram"));
+                Ui.WhenShown<ProgramProcessForm>(dialog =>
+                {
+                    generated = File.ReadAllLines(window.Field<string>("hexFile2"));
+                    dialog.FormClosed += (s, e) => result = dialog.DialogResult;
+                }, () => window.Press("btProgram"));
             });
             Assert.Equal(DialogResult.OK, result);
             Assert.False(Directory.Exists(temp));
 
             var lines = File.ReadAllLines(hex);
             Assert.Equal(":0502DE0000000000001B", lines[725]);
+            Assert.Equal(lines.Skip(726), generated.Skip(726));
             var memory = File.ReadAllBytes(Devices.Memory);
             int address = 0;
             for (int i = 1; i < 734; i++)

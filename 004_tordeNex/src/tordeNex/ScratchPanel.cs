@@ -541,7 +541,7 @@ namespace tordeNex
            reading[SIZE_OF_LINE - 1] = bfrChksm[1];
 
            WriteProgram.Write(reading);
-           for (int x = FINAL_LINE - 1; x <= FINAL_LINE; x++)
+           for (int x = CH_LINE; x <= FINAL_LINE; x++)
            {
                line = ReadProgram.ReadLine();
                WriteProgram.WriteLine(line);

@@ -617,8 +617,8 @@ namespace tordeNex
             chArray1[20] = chArray3[1];
             streamWriter.Write(chArray1);
             // This loop has to start right after the ReadBlock. Its first ReadLine finishes line
-            // CH_LINE rather than reading line CH_LINE + 1.
-            for (int index = CH_LINE + 1; index <= FINAL_LINE; ++index)
+            // CH_LINE, so it counts from CH_LINE to copy every line through FINAL_LINE.
+            for (int index = CH_LINE; index <= FINAL_LINE; ++index)
             {
                 str1 = streamReader.ReadLine();
                 streamWriter.WriteLine(str1);
