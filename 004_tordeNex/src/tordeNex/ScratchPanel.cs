@@ -157,7 +157,7 @@ namespace tordeNex
                 else if (buffer[p] == CMD_ATTACHINFO) p += CMD_SEND_LENGTH;
                 else
                 {
-                    if (buffer[0] == CMD_CONFIGURACION) p += CMD_CONFIG_LENGTH;
+                    if (buffer[p] == CMD_CONFIGURACION) p += CMD_CONFIG_LENGTH;
                     else p++;
                 }
             }
@@ -202,7 +202,7 @@ namespace tordeNex
 
                     while (bytes > j && bytes != 4096)
                     {
-                        respuesta = Encoding.ASCII.GetString(RecvBytes, j + SCRATCH_HEADER, RecvBytes[j + 4 - 2] + RecvBytes[j + 4 - 1]);
+                        respuesta = Encoding.ASCII.GetString(RecvBytes, j + SCRATCH_HEADER, RecvBytes[j + 4 - 2] * 256 + RecvBytes[j + 4 - 1]);
                         txtInfo.AppendText(System.Environment.NewLine + respuesta);
                         procesa_Respuesta(respuesta);
                         j += respuesta.Length + SCRATCH_HEADER;
@@ -213,7 +213,7 @@ namespace tordeNex
                 {
                     while (bytes > j && bytes != 4096)
                     {
-                        respuesta = Encoding.ASCII.GetString(RecvBytes, j + SCRATCH_HEADER, RecvBytes[j + 4 - 2] + RecvBytes[j + 4 - 1]);
+                        respuesta = Encoding.ASCII.GetString(RecvBytes, j + SCRATCH_HEADER, RecvBytes[j + 4 - 2] * 256 + RecvBytes[j + 4 - 1]);
                         txtInfo.AppendText(System.Environment.NewLine + respuesta + " -- RET");
                         procesa_Respuesta(respuesta);
                         j += respuesta.Length + SCRATCH_HEADER;
@@ -299,7 +299,7 @@ namespace tordeNex
                        Console.WriteLine("Error: " + e);
                        radio.scratchOn = false;
                    }
-                   if (this.socket.Connected)
+                   if (this.socket != null && this.socket.Connected)
                    {
                        btProgram.Enabled = false;
                        btConnect.Enabled = false;

@@ -463,7 +463,9 @@ namespace tordeNex
                         // reconnect loop.
                         this.timerImage.Enabled = false;
                     }
-                    if (socket.Connected)
+                    // With no address tried (a host entry of other than one or two addresses on the
+                    // first connect) there is no socket: the radio is closed again then too.
+                    if (socket != null && socket.Connected)
                     {
                         btProgram.Enabled = false;
                         btConnect.Enabled = false;
