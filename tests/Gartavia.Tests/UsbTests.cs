@@ -98,12 +98,14 @@ namespace Gartavia.Tests
             return robot;
         }
 
-        [Fact]
-        public void ProgramsAndVerifiesAHexFile()
+        [Theory]
+        [InlineData(40)]
+        [InlineData(1)]     // all data at address 0
+        public void ProgramsAndVerifiesAHexFile(int records)
         {
             Devices.Plug();
             string path = Path.Combine(Devices.Dir, "good.hex");
-            byte[] image = Hex.Write(path, 40);
+            byte[] image = Hex.Write(path, records);
             var progress = new List<int>();
             var robot = AttachedRobot(progress);
 

@@ -227,7 +227,7 @@ namespace lib_prog_normerel {
 
     //function to load the firmware from the hexfile (synchronous)
     public bool ProgGartavia (string hexPath) {
-      // When no device is attached this returns true without doing anything. Progress must have a
+      // When no device is attached this returns false without doing anything. Progress must have a
       // subscriber, since a null event throws here.
       if (deviceAttached) {
         if (normerel_information () != 0) {//get device information
@@ -248,8 +248,9 @@ namespace lib_prog_normerel {
         }
         Progress (this, new ProgramEventArgs (PROGRESS_COMPLETE));
         //finish device programming and exit	
+        return true;
       }
-      return true;
+      return false;
     }
 
     //thread function
@@ -277,6 +278,7 @@ namespace lib_prog_normerel {
         MonoLibUsb.MonoUsbApi.SetConfiguration (GartaviaUsbDev, 1);
         if (MonoLibUsb.MonoUsbApi.ClaimInterface (GartaviaUsbDev, 0) < 0) {
           deviceAttached = false;
+          GartaviaUsbDev.Close ();
           return false;
         }
         deviceAttached = true;
@@ -473,8 +475,8 @@ namespace lib_prog_normerel {
 
 
       foreach (string l in lines) {
-        // Any line not starting with ':', an empty one too, marks the file bad, so the next record
-        // returns -1.
+        // Any line not starting with ':', an empty one too, marks the file bad, so the next record,
+        // or the end of the file, returns -1.
         if (l.Length == 0 || l [0] != ':') {
           erdat = true;
           continue;
@@ -507,10 +509,10 @@ namespace lib_prog_normerel {
               // Full address is the extended linear base (upper 16 bits) plus the record's 16-bit
               // offset. Example: base 0x0001, offset 0x2000 gives 0x00012000.
               paddrloc = (ubaseLinear << 16) + ubaseAddr;
-              // max_address is padded by one packet past the highest record start, so the program
-              // and verify loops reach the tail of the last record.
-              if (paddrloc > max_address)
-                max_address = paddrloc + bytes_pack;
+              // max_address is the end of the highest record, so the program and verify loops
+              // reach the tail of the last record.
+              if (paddrloc + ubytecnt > max_address)
+                max_address = paddrloc + ubytecnt;
               for (offset = 0; offset < regions; offset++) {
                 uvalue = ((MemRegion [offset].Size + 1) * bytes_addr);
                 // A record is copied only into the region whose [Address, Address+Size) window
@@ -536,6 +538,7 @@ namespace lib_prog_normerel {
           return -1;
         }
       }
+      if (erdat) return -1;
       return 0;
     }
 
@@ -551,8 +554,11 @@ namespace lib_prog_normerel {
         return -1;
 
       Progress (this, new ProgramEventArgs (PROGRESS_ERASE));
-      // The erase result is ignored, and programming proceeds even if the erase poll timed out.
-      normerel_erase ();		//erause the device program memory
+      // A failed erase, or an erase poll that timed out, stops the programming.
+      if (normerel_erase () != 0) {		//erause the device program memory
+        normerel_closeUsb ();
+        return -1;
+      }
       Progress (this, new ProgramEventArgs (PROGRESS_PROGRAM));
 
       for (p = 0; p < regions; p++) {
@@ -637,12 +643,12 @@ namespace lib_prog_normerel {
         if (MemRegion [p].Type == MEMORY_REGION_CONFIG) continue;
 
         address = MemRegion [p].Address;
-        // The strict "address + bytes_pack <" test stops before a final partial packet, so the
-        // last bytes of each region are never read back.
-        while ((address + bytes_pack < MemRegion [p].Address + MemRegion [p].Size) && (address <= max_address)) {
+        // The last packet of a region asks only for the bytes left in it, so they are read back
+        // too.
+        while ((address < MemRegion [p].Address + MemRegion [p].Size) && (address <= max_address)) {
           progdev.Command = GET_DATA;
           progdev.Address = address;
-          progdev.BytesPerPacket = bytes_pack;
+          progdev.BytesPerPacket = (byte)Math.Min (bytes_pack, MemRegion [p].Address + MemRegion [p].Size - address);
 
           if (normerel_send (progdev.ToBytes ()) != numbytes) {
             normerel_closeUsb ();
@@ -658,7 +664,7 @@ namespace lib_prog_normerel {
             return -1;
           }
 
-          for (i = 0; i < bytes_pack; i++) {
+          for (i = 0; i < progdev.BytesPerPacket; i++) {
             // Reply payload starts at byte 6, the same header layout as ProgramDevice. Any single
             // mismatch aborts the verify with -1.
             if (MemRegion [p].vData [address - MemRegion [p].Address + i] != readBuffer [6 + i]) {
@@ -728,8 +734,9 @@ namespace lib_prog_normerel {
     private int Hex2Dec (char number) {
       int decim = 0;
 
-      // Only digits and uppercase A-F map to values; any other char, including lowercase a-f,
-      // yields 0, which changes the checksum result.
+      // Digits and A-F in either case map to values; any other char yields 0, which changes the
+      // checksum result.
+      number = Char.ToUpperInvariant (number);
       if (number >= '0' && number <= '9') decim = number - DEC_TO_CHAR;
       else if (number >= 'A' && number <= 'F') decim = number - DEC_TO_HEX;
 
