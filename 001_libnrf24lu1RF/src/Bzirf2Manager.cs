@@ -34,7 +34,6 @@ namespace lib_nrf24lu1_RF
         // size of bytes interchanged with USB
         private const int numbytes = 64;
                
-        private NewBziRF2DataEventHandler NewBziRF2DataEvent;
         private PICAsync pa;
         private Thread IntThread;
 
@@ -168,7 +167,6 @@ namespace lib_nrf24lu1_RF
         {
             int bread = 0;
             int i = 0;
-            bread = 0;
             ErrorCode ec = ErrorCode.None;
             
             // Any exception from the read is treated the same as an empty read: no frame is
@@ -212,36 +210,7 @@ namespace lib_nrf24lu1_RF
         /// This event is triggered whenever a frame is rceived by the RFUSB module from an external device.
         /// The received data is attached to the event handler.
         /// </summary>
-        public event NewBziRF2DataEventHandler Read
-        {
-            add
-            {
-                NewBziRF2DataEventHandler handler = NewBziRF2DataEvent;
-                NewBziRF2DataEventHandler oldHandler;
-                do
-                {
-                    oldHandler = handler;
-                    NewBziRF2DataEventHandler newHandler = (NewBziRF2DataEventHandler)Delegate.Combine(oldHandler, value);
-                    // Lock-free subscribe. If another thread swapped the field between the read
-                    // and the CompareExchange, the loop retries with the newer list, so no
-                    // concurrent subscription is lost.
-                    handler = Interlocked.CompareExchange(ref NewBziRF2DataEvent, newHandler, oldHandler);
-                } while (handler != oldHandler);
-            }
-            remove
-            {
-                NewBziRF2DataEventHandler handler = NewBziRF2DataEvent;
-                NewBziRF2DataEventHandler oldHandler;
-                do
-                {
-                    oldHandler = handler;
-                    NewBziRF2DataEventHandler newHandler = (NewBziRF2DataEventHandler)Delegate.Remove(oldHandler, value);
-                    // Same retry loop as the add accessor, so a removal racing with an add or
-                    // another removal still takes effect.
-                    handler = Interlocked.CompareExchange(ref NewBziRF2DataEvent, newHandler, oldHandler);
-                } while (handler != oldHandler);
-            }
-        }
+        public event NewBziRF2DataEventHandler Read;
 
         // triggers event only if Bzirf2Manager is contained in control
         private void NewUSBIntData(byte[] data)
@@ -263,7 +232,7 @@ namespace lib_nrf24lu1_RF
 
         private void FireEventNewUSBIntData(byte[] data)
         {
-            NewBziRF2DataEvent(new NewBziRF2DataEventArgs(data));
+            Read(new NewBziRF2DataEventArgs(data));
         }
 
         /// <summary>
@@ -330,8 +299,7 @@ namespace lib_nrf24lu1_RF
 
             public int Send(byte[] Data)
             {
-                int Success = manager.RF_enviar(Data);
-                return Success;
+                return manager.RF_enviar(Data);
             }
         }
 
