@@ -192,7 +192,7 @@ namespace lib_prog_normerel {
             }
             else if (aux >= BATT_MIN) {
               //range of the usual port for a full battery		
-              aux = (aux - BATT_MIN) * 100 / (DEC_TO_CHAR);
+              aux = (aux - BATT_MIN) * 100 / (BATT_MAX - BATT_MIN);
               // 100 is reserved for the full marker, so a computed level caps at 99.
               if (aux >= 100) progr = 99; else progr = aux;
             }
@@ -357,7 +357,7 @@ namespace lib_prog_normerel {
         // 4-byte address and a 4-byte size (little-endian, from BitConverter on x86). A type of
         // 0xFF ends the list.
         for (i = 0; i < MAX_REGIONS; i++) {
-          if (readBuffer [QR_MemRegion + (i * QR_sizeMemRegion)] == 0xff) {//finished
+          if (readBuffer [QR_MemRegion + (i * QR_sizeMemRegion)] == MEMORY_REGION_END) {//finished
             break;
           }
 
@@ -365,7 +365,7 @@ namespace lib_prog_normerel {
           MemRegion [i] = new MemoryRegion();
           MemRegion [i].Type = readBuffer [QR_MemRegion + (i * QR_sizeMemRegion)];
           MemRegion [i].Address = BitConverter.ToUInt32 (readBuffer, QR_MemRegion + (i * QR_sizeMemRegion) + 1);
-          MemRegion [i].Size = BitConverter.ToUInt32 (readBuffer, QR_MemRegion + (i * QR_sizeMemRegion) + 5);
+          MemRegion [i].Size = BitConverter.ToUInt32 (readBuffer, QR_MemRegion + (i * QR_sizeMemRegion) + QR_MemRegionSize);
 
           regions++;
         }
@@ -598,7 +598,7 @@ namespace lib_prog_normerel {
 
               // Program phase maps address/max_address onto 32..64; events fire only every 256
               // bytes to limit event traffic.
-              progres = PROGRESS_PROGRAM + ((double)address / max_address) * PROGRESS_PROGRAM;
+              progres = PROGRESS_PROGRAM + ((double)address / max_address) * PROGRESS_PROGRAM_A;
               Progress(this, new ProgramEventArgs(Convert.ToInt32(progres)));
 
             }
@@ -655,9 +655,8 @@ namespace lib_prog_normerel {
             return -1;
           }
 
-          // Gives the device 10 ms to answer GET_DATA; PROGRESS_HEX is used here only as a delay
-          // value.
-          System.Threading.Thread.Sleep (PROGRESS_HEX);
+          // Gives the device 10 ms to answer GET_DATA.
+          Thread.Sleep (10);
 
           if (normerel_recv (out readBuffer) != numbytes) {
             normerel_closeUsb ();
@@ -667,7 +666,7 @@ namespace lib_prog_normerel {
           for (i = 0; i < progdev.BytesPerPacket; i++) {
             // Reply payload starts at byte 6, the same header layout as ProgramDevice. Any single
             // mismatch aborts the verify with -1.
-            if (MemRegion [p].vData [address - MemRegion [p].Address + i] != readBuffer [6 + i]) {
+            if (MemRegion [p].vData [address - MemRegion [p].Address + i] != readBuffer [P_Data + i]) {
               normerel_closeUsb ();
               return -1;
             }
@@ -716,7 +715,7 @@ namespace lib_prog_normerel {
       char[] ch = { '0', '0' };
       // auxc is the high nibble and auxd the low nibble; for 0..255 both stay in 0..15, and
       // uppercase A-F comes from adding 55 ('A' - 10).
-      int auxc = Convert.ToInt32 (number / 16);
+      int auxc = number / 16;
       int auxd = number - auxc * 16;
 
       if (auxc == 16) auxc = 0;
