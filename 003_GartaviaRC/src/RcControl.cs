@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace Gartavia.RC
 {
@@ -47,79 +46,15 @@ namespace Gartavia.RC
 		#endregion
 
 		#region Events
-		EventHandler _batteryLevelChanged;
-		public event EventHandler BatteryLevelChanged
-		{
-			// The event accessors lock on the instance, but the handlers are raised without that
-			// lock. They run on the thread that calls Reload_Sensors.
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { _batteryLevelChanged+=value; }
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { _batteryLevelChanged-=value; }
-		}
-
-		EventHandler _distanceChanged;
-		public event EventHandler DistanceChanged
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { _distanceChanged+=value; }
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { _distanceChanged-=value; }
-		}
-
-		EventHandler _temperatureChanged;
-		public event EventHandler TemperatureChanged
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { _temperatureChanged+=value; }
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { _temperatureChanged-=value; }
-		}
-
-		EventHandler _brightnessChanged;
-		public event EventHandler BrightnessChanged
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { _brightnessChanged+=value; }
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { _brightnessChanged-=value; }
-		}
-
-		EventHandler _noiseLevelChanged;
-		public event EventHandler NoiseLevelChanged
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { _noiseLevelChanged+=value; }
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { _noiseLevelChanged-=value; }
-		}
-
-		EventHandler _onstacleChanged;
-		public event EventHandler ObstacleSensorsChanged
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { _onstacleChanged+=value; }
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { _onstacleChanged-=value; }
-		}
-
-		EventHandler _lineChanged;
-		public event EventHandler LineSensorsChanged
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { _lineChanged+=value; }
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { _lineChanged-=value; }
-		}
-
-		EventHandler _accelerometerAxisChanged;
-		public event EventHandler AccelerometerAxisChanged
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { _accelerometerAxisChanged+=value; }
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { _accelerometerAxisChanged-=value; }
-		}
+		// The handlers run on the thread that calls Reload_Sensors.
+		public event EventHandler BatteryLevelChanged;
+		public event EventHandler DistanceChanged;
+		public event EventHandler TemperatureChanged;
+		public event EventHandler BrightnessChanged;
+		public event EventHandler NoiseLevelChanged;
+		public event EventHandler ObstacleSensorsChanged;
+		public event EventHandler LineSensorsChanged;
+		public event EventHandler AccelerometerAxisChanged;
 		#endregion
 
 		#region Singleton
@@ -520,7 +455,7 @@ namespace Gartavia.RC
 		{
 			// Byte 8 of the received buffer says which frame this is. Only one group of fields is
 			// refreshed per call, and the others keep their last values.
-			if (Radio.rxed_gartavia_data[8] == 0xB5) //frame_01 son sensores sobre fondo
+			if (Radio.rxed_gartavia_data[8] == CMD_FRAME_01) //frame_01 son sensores sobre fondo
 			{
 				obstacle_RightCentral = Radio.rxed_gartavia_data[1];
 				obstacle_LeftCentral = Radio.rxed_gartavia_data[2];
@@ -529,10 +464,10 @@ namespace Gartavia.RC
 				brightness = Radio.rxed_gartavia_data[5];
 				// Distance arrives as two bytes, high then low, in tenths. Example: bytes 0x01 and
 				// 0x2C give (1*256 + 44)*0.1 = 30.0.
-				distance = System.Convert.ToDecimal((System.Convert.ToDouble(Radio.rxed_gartavia_data[6])*256 + System.Convert.ToDouble(Radio.rxed_gartavia_data[7]))*0.1);
+				distance = System.Convert.ToDecimal((Radio.rxed_gartavia_data[6]*256 + Radio.rxed_gartavia_data[7])*0.1);
 			}
 			else
-				if (Radio.rxed_gartavia_data[8] == 0xB6) //frame_02 son sensores de plano superior
+				if (Radio.rxed_gartavia_data[8] == CMD_FRAME_02) //frame_02 son sensores de plano superior
 				{
 					obstacle_RightSide = Radio.rxed_gartavia_data[1];
 					obstacle_LeftSide = Radio.rxed_gartavia_data[2];
@@ -544,7 +479,7 @@ namespace Gartavia.RC
 					noiseLevel = 100 * Radio.rxed_gartavia_data[5] / 255;
 				}
 				else
-					if (Radio.rxed_gartavia_data[8] == 0xB7) //frame_03 valores acelerómetro
+					if (Radio.rxed_gartavia_data[8] == CMD_FRAME_03) //frame_03 valores acelerómetro
 					{
 						xAxisValue = Radio.rxed_gartavia_data[1];
 						yAxisValue = Radio.rxed_gartavia_data[2];
@@ -553,18 +488,18 @@ namespace Gartavia.RC
 
 			// These six events fire on every call, even when the frame did not touch their fields,
 			// so a handler must not assume its value changed.
-			if (_brightnessChanged != null)
-				_brightnessChanged(this, new EventArgs());
-			if (_distanceChanged != null)
-				_distanceChanged(this, new EventArgs());
-			if (_temperatureChanged != null)
-				_temperatureChanged(this, new EventArgs());
-			if (_batteryLevelChanged != null)
-				_batteryLevelChanged(this, new EventArgs());
-			if (_noiseLevelChanged != null)
-				_noiseLevelChanged(this, new EventArgs());
-			if (_accelerometerAxisChanged != null)
-				_accelerometerAxisChanged(this, new EventArgs());
+			if (BrightnessChanged != null)
+				BrightnessChanged(this, new EventArgs());
+			if (DistanceChanged != null)
+				DistanceChanged(this, new EventArgs());
+			if (TemperatureChanged != null)
+				TemperatureChanged(this, new EventArgs());
+			if (BatteryLevelChanged != null)
+				BatteryLevelChanged(this, new EventArgs());
+			if (NoiseLevelChanged != null)
+				NoiseLevelChanged(this, new EventArgs());
+			if (AccelerometerAxisChanged != null)
+				AccelerometerAxisChanged(this, new EventArgs());
 			// Obstacle and line events fire only on a real change. The previous values are stored
 			// before raising, so a handler that calls back here sees no change and does not fire
 			// again.
@@ -574,16 +509,16 @@ namespace Gartavia.RC
 				obstacle_LeftCentralPrev=obstacle_LeftCentral;
 				obstacle_RightSidePrev=obstacle_RightSide;
 				obstacle_LeftSidePrev=obstacle_LeftSide;
-				if (_onstacleChanged!= null)
-					_onstacleChanged(this, new EventArgs());
+				if (ObstacleSensorsChanged!= null)
+					ObstacleSensorsChanged(this, new EventArgs());
 			}
 
 			if(line_Right!=line_RightPrev || line_Left!=line_LeftPrev)
 			{
 				line_RightPrev=line_Right;
 				line_LeftPrev=line_Left;
-				if (_lineChanged != null)
-					_lineChanged(this, new EventArgs());
+				if (LineSensorsChanged != null)
+					LineSensorsChanged(this, new EventArgs());
 			}
 		}
 
@@ -768,8 +703,8 @@ namespace Gartavia.RC
 			// The local distance is cleared and announced before the reset is sent, so listeners
 			// see 0 even if the message fails. A frame received later still overwrites it.
 			distance= 0;
-			if (_distanceChanged!= null)
-				_distanceChanged(this, new EventArgs());
+			if (DistanceChanged!= null)
+				DistanceChanged(this, new EventArgs());
 
 			Data[0]= CMD_RESET_DIST;
 			conectionRc.SendMessage(Gartavia_add, Data);
