@@ -381,35 +381,30 @@ namespace tordeNex
             // This is the four-byte big-endian length prefix of the Scratch remote sensor
             // protocol. Only the low byte is filled in, so each message must stay below 256 ASCII
             // characters. byteData holds 280 bytes, which is 4 for the prefix plus the text.
-            byteData[0] = (byte)0;
-            byteData[1] = (byte)0;
-            byteData[2] = (byte)0;
+            byteData[0] = 0;
+            byteData[1] = 0;
+            byteData[2] = 0;
             byteData[3] = (byte)datos_sensores.Length;
-            Encoding.ASCII.GetBytes(datos_sensores).CopyTo((Array)byteData, 4);
+            Encoding.ASCII.GetBytes(datos_sensores).CopyTo(byteData, SCRATCH_HEADER);
             try
             {
-                socket.Send(byteData, datos_sensores.Length + 4, SocketFlags.None);
+                socket.Send(byteData, datos_sensores.Length + SCRATCH_HEADER, SocketFlags.None);
             }
             catch
             {
                 ;
             }
-            string str1 = AccFormat(ACC_X);
-            string str2 = AccFormat(ACC_Y);
-            string str3 = AccFormat(ACC_Z);
-            this.datos_sensores = "sensor-update \"" + ScratchMessages.X_AXIS + "\" " + str1 + " \"" + ScratchMessages.Y_AXIS + "\" " + str2 + " \"" + ScratchMessages.Z_AXIS + "\" " + str3 + " ";
+            this.datos_sensores = "sensor-update \"" + ScratchMessages.X_AXIS + "\" " + AccFormat(ACC_X) + " \"" + ScratchMessages.Y_AXIS + "\" " + AccFormat(ACC_Y) + " \"" + ScratchMessages.Z_AXIS + "\" " + AccFormat(ACC_Z) + " ";
             
-            string str;
-            byteData[0] = (byte)0;
-            byteData[1] = (byte)0;
-            byteData[2] = (byte)0;
+            byteData[0] = 0;
+            byteData[1] = 0;
+            byteData[2] = 0;
             byteData[3] = (byte)datos_sensores.Length;
-            Encoding.ASCII.GetBytes(datos_sensores).CopyTo((Array)byteData, 4);
-            str = datos_sensores.Replace(",", ".");
-            this.datos_sensores = str;
+            Encoding.ASCII.GetBytes(datos_sensores).CopyTo(byteData, SCRATCH_HEADER);
+            this.datos_sensores = datos_sensores.Replace(",", ".");
             try
             {
-                socket.Send(byteData, datos_sensores.Length + 4, SocketFlags.None);
+                socket.Send(byteData, datos_sensores.Length + SCRATCH_HEADER, SocketFlags.None);
             }
             catch
             {
@@ -562,22 +557,21 @@ namespace tordeNex
         /// </summary>
         private string AccFormat(float accValue)
         {
-            double num1 = Math.Floor((double)Math.Abs(accValue));
-            double num2 = (double)Math.Abs(accValue) - num1;
-            double d = Math.Round(num2, 1);
-            string str1 = num1.ToString("F0");
-            string str2 = d.ToString("F1");
+            double whole = Math.Floor(Math.Abs(accValue));
+            double fraction = Math.Round(Math.Abs(accValue) - whole, 1);
+            string text = whole.ToString("F0");
+            string fractionText = fraction.ToString("F1");
             // The fraction is formatted using the current culture, so its digit is taken after
             // either ',' or '.'.
-            if (str2.Contains(","))
-                str1 = str1 + "." + str2.Split(',')[1];
-            else if (str2.Contains("."))
-                str1 = str1 + "." + str2.Split('.')[1];
-            if ((double)accValue > 0.0)
-                str1 = "+" + str1;
-            else if ((double)accValue < 0.0)
-                str1 = "-" + str1;
-            return str1;
+            if (fractionText.Contains(","))
+                text = text + "." + fractionText.Split(',')[1];
+            else if (fractionText.Contains("."))
+                text = text + "." + fractionText.Split('.')[1];
+            if (accValue > 0.0)
+                text = "+" + text;
+            else if (accValue < 0.0)
+                text = "-" + text;
+            return text;
         }
 
         /// <summary>
@@ -587,43 +581,37 @@ namespace tordeNex
         /// </summary>
         private void GenerateHex()
         {
-            string str1;
-            char[] chArray1 = new char[21];
-            char[] chArray2 = new char[2];
-            char[] chArray3 = new char[2]
-      {
-        '0',
-        '0'
-      };
+            string line;
+            char[] record = new char[SIZE_OF_LINE];
             StreamReader streamReader = new StreamReader(this.hexFile1);
             StreamWriter streamWriter = new StreamWriter(this.hexFile2);
             for (int index = 1; index < CH_LINE; ++index)
             {
-                str1 = streamReader.ReadLine();
-                streamWriter.WriteLine(str1);
+                line = streamReader.ReadLine();
+                streamWriter.WriteLine(line);
             }
             // The channel becomes two uppercase hex digits, so 8 gives "08" and 125 gives "7D".
             // The nudChannel maximum of 125 keeps this at two digits.
-            string str2 = string.Format("{0:X2}", (object)decimal.ToByte(nudChannel.Value));
-            chArray2 = str2.ToCharArray(0, 2);
-            // ReadBlock takes exactly the 21 characters of the channel record and leaves its line
-            // break unread. The next ReadLine therefore returns the rest of that line, and
+            char[] channel = string.Format("{0:X2}", decimal.ToByte(nudChannel.Value)).ToCharArray(0, 2);
+            // ReadBlock takes exactly the SIZE_OF_LINE characters of the channel record and leaves
+            // its line break unread. The next ReadLine therefore returns the rest of that line, and
             // WriteLine puts the break back.
-            streamReader.ReadBlock(chArray1, 0, 21);
-            // Indexes CH_POSITION and 16 hold the channel byte. Any change to them alters the
-            // record's byte sum, so the checksum at indexes 19–20 has to be rewritten after them.
-            chArray1[CH_POSITION] = chArray2[0];
-            chArray1[16] = chArray2[1];
-            chArray3 = this.GenerateChecksum(chArray1);
-            chArray1[19] = chArray3[0];
-            chArray1[20] = chArray3[1];
-            streamWriter.Write(chArray1);
+            streamReader.ReadBlock(record, 0, SIZE_OF_LINE);
+            // Indexes CH_POSITION and CH_POSITION + 1 hold the channel byte. Any change to them
+            // alters the record's byte sum, so the checksum in the last two characters has to be
+            // rewritten after them.
+            record[CH_POSITION] = channel[0];
+            record[CH_POSITION + 1] = channel[1];
+            char[] checksum = this.GenerateChecksum(record);
+            record[SIZE_OF_LINE - 2] = checksum[0];
+            record[SIZE_OF_LINE - 1] = checksum[1];
+            streamWriter.Write(record);
             // This loop has to start right after the ReadBlock. Its first ReadLine finishes line
             // CH_LINE, so it counts from CH_LINE to copy every line through FINAL_LINE.
             for (int index = CH_LINE; index <= FINAL_LINE; ++index)
             {
-                str1 = streamReader.ReadLine();
-                streamWriter.WriteLine(str1);
+                line = streamReader.ReadLine();
+                streamWriter.WriteLine(line);
             }
             streamWriter.Close();
             streamReader.Close();
@@ -636,27 +624,20 @@ namespace tordeNex
         /// </summary>
         private char[] GenerateChecksum(char[] line)
         {
-            int num1 = 0;
-            int num2 = 0;
-            int num3 = 0;
-            char[] chArray = new char[2]
-            {
-                '0',
-                '0'
-            };
+            int high = 0;
+            int low = 0;
+            int sum = 0;
             // The inner ++index moves on to the second digit of each pair, so each pass adds one
             // byte. The pairs are (1,2), (3,4) and so on up to (17,18).
-            for (int index = 1; index < 18; ++index)
+            for (int index = 1; index < SIZE_OF_LINE - 3; ++index)
             {
-                num1 = this.Hex2Dec(line[index]);
-                num2 = this.Hex2Dec(line[++index]);
-                num3 = num3 + num1 * 16 + num2;
+                high = this.Hex2Dec(line[index]);
+                low = this.Hex2Dec(line[++index]);
+                sum = sum + high * 16 + low;
             }
             // Worked example: if the bytes add up to 0x1F3, the low byte is 0xF3, and 256 − 0xF3 =
             // 0x0D gives "0D". A sum whose low byte is 0 yields 256, which Int2Hex writes as "00".
-            int number = num3 % 256;
-            int num4 = 256 - number;
-            return this.Int2Hex(num4);
+            return this.Int2Hex(256 - sum % 256);
         }
 
         /// <summary>
@@ -665,28 +646,28 @@ namespace tordeNex
         /// </summary>
         private char[] Int2Hex(int number)
         {
-            char[] chArray = new char[2]
+            char[] digits = new char[2]
             {
                 '0',
                 '0'
             };
-            int num1 = Convert.ToInt32(number / 16);
-            int num2 = number - num1 * 16;
+            int high = number / 16;
+            int low = number - high * 16;
             // For 256 the high digit comes out as 16. Resetting it to 0 turns the result into
             // "00", which is the checksum byte that value stands for.
-            if (num1 == 16)
-                num1 = 0;
-            if (num1 > 9)
-                chArray[0] = Convert.ToChar(num1 + DEC_TO_HEX);
+            if (high == 16)
+                high = 0;
+            if (high > 9)
+                digits[0] = Convert.ToChar(high + DEC_TO_HEX);
             else
-                chArray[0] = Convert.ToChar(num1 + DEC_TO_CHAR);
-            if (num2 == 16)
-                num2 = 0;
-            if (num2 > 9)
-                chArray[1] = Convert.ToChar(num2 + DEC_TO_HEX);
+                digits[0] = Convert.ToChar(high + DEC_TO_CHAR);
+            if (low == 16)
+                low = 0;
+            if (low > 9)
+                digits[1] = Convert.ToChar(low + DEC_TO_HEX);
             else
-                chArray[1] = Convert.ToChar(num2 + DEC_TO_CHAR);
-            return chArray;
+                digits[1] = Convert.ToChar(low + DEC_TO_CHAR);
+            return digits;
         }
 
         /// <summary>
@@ -696,17 +677,17 @@ namespace tordeNex
         /// </summary>
         private int Hex2Dec(char number)
         {
-            int num = 0;
+            int value = 0;
             if (number >= '0' && number <= '9')
-                num = (int) number - DEC_TO_CHAR;
+                value = number - DEC_TO_CHAR;
             else if (number >= 'A' && number <= 'F')
-                num = (int) number - DEC_TO_HEX;
-            return num;
+                value = number - DEC_TO_HEX;
+            return value;
         }
 
         private void mController_GartaviaConnected(object sender, ControllerEventArgs e)
         {
-            pbConnected.Image = (Image)this.gartaviaState.Images[1];
+            pbConnected.Image = this.gartaviaState.Images[1];
             lbConnected.Text = ScratchMessages.CONNECTED;
             lbBattery.Text = e.Battery + "%";
             // Image 0 is disconnected and image 1 is an empty battery. Otherwise the index is
@@ -800,9 +781,7 @@ namespace tordeNex
             {
                 // Strips "sensor-update" and the space after it. Quotes are removed next, so the
                 // text splits into alternating name and value words.
-                string strData1 = message.Remove(0, SENSOR_UPDATE.Length + 1);
-                string strData2 = strData1.Replace("\"", "");
-                string[] words = strData2.Split(' ');
+                string[] words = message.Remove(0, SENSOR_UPDATE.Length + 1).Replace("\"", "").Split(' ');
                 // Words are read as name/value pairs. This assumes names contain no spaces; a name
                 // with a space would shift every pair after it.
                 for (int j = 1; j < words.Length; j=j+2)
@@ -896,85 +875,85 @@ namespace tordeNex
                     // is not found inside a longer one. The first name that matches in this chain
                     // wins.
                     if (msgBox[j].Contains("\"" + ScratchMessages.STR_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_GO;
+                        txbuf[2] = CMD_GO;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.STOP_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_STOP;
+                        txbuf[2] = CMD_STOP;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.BACK_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BACK;
+                        txbuf[2] = CMD_BACK;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.GOLEFT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_GOLEFT;
+                        txbuf[2] = CMD_GOLEFT;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.GORIGHT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_GORIGHT;
+                        txbuf[2] = CMD_GORIGHT;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.BACKLEFT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BACKLEFT;
+                        txbuf[2] = CMD_BACKLEFT;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.BACKRIGHT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BACKRIGHT;
+                        txbuf[2] = CMD_BACKRIGHT;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.ROTATELEFT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_ROTATELEFT;
+                        txbuf[2] = CMD_ROTATELEFT;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.ROTATERIGHT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_ROTATERIGHT;
+                        txbuf[2] = CMD_ROTATERIGHT;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.SIMPLEGO_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_GO_SIMPLE;
+                        txbuf[2] = CMD_GO_SIMPLE;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.SIMPLEBACK_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BACK_SIMPLE;
+                        txbuf[2] = CMD_BACK_SIMPLE;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.SIMPLELEFT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_LEFT_SIMPLE;
+                        txbuf[2] = CMD_LEFT_SIMPLE;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.SIMPLERIGHT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_RIGHT_SIMPLE;
+                        txbuf[2] = CMD_RIGHT_SIMPLE;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.TURNAROUND_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_TURN_AROUND;
+                        txbuf[2] = CMD_TURN_AROUND;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.RESETDISTANCE_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_RESET_DIST;
+                        txbuf[2] = CMD_RESET_DIST;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.FRONTLEDON_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_FRONTLEDON;
+                        txbuf[2] = CMD_FRONTLEDON;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.FRONTLEDOFF_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_FRONTLEDOFF;
+                        txbuf[2] = CMD_FRONTLEDOFF;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.BRAKELEDOFF_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BRAKELEDOFF;
+                        txbuf[2] = CMD_BRAKELEDOFF;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.BRAKELEDON_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BRAKELEDON;
+                        txbuf[2] = CMD_BRAKELEDON;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.GREENLEDON_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_GREENLEDON;
+                        txbuf[2] = CMD_GREENLEDON;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.GREENLEDOFF_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_GREENLEDOFF;
+                        txbuf[2] = CMD_GREENLEDOFF;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.REDLEDON_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_REDLEDON;
+                        txbuf[2] = CMD_REDLEDON;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.REDLEDOFF_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_REDLEDOFF;
+                        txbuf[2] = CMD_REDLEDOFF;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.FRONTLEDBLINK_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_FRONTBLINK;
+                        txbuf[2] = CMD_FRONTBLINK;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.BRAKELEDBLINK_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BRAKEBLINK;
+                        txbuf[2] = CMD_BRAKEBLINK;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.GREENLEDBLINK_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_GREENBLINK;
+                        txbuf[2] = CMD_GREENBLINK;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.REDLEDBLINK_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_REDBLINK;
+                        txbuf[2] = CMD_REDBLINK;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.LEDSON_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_LEDSON;
+                        txbuf[2] = CMD_LEDSON;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.LEDSOFF_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_LEDSOFF;
+                        txbuf[2] = CMD_LEDSOFF;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.LEDSBLINK_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_LEDSBLINK;
+                        txbuf[2] = CMD_LEDSBLINK;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.BUZZERON_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BUZZERON;
+                        txbuf[2] = CMD_BUZZERON;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.BUZZEROFF_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_BUZZEROFF;
+                        txbuf[2] = CMD_BUZZEROFF;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.RESETCOUNTER_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_RESET_COUNTER;
+                        txbuf[2] = CMD_RESET_COUNTER;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.MELODYCHARGE_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_MELODYCHARGE;
+                        txbuf[2] = CMD_MELODYCHARGE;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.MELODYFAIL_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_MELODYFAIL;
+                        txbuf[2] = CMD_MELODYFAIL;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.LINEFOLLOWLEFT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_LINE_FOLLOW_L;
+                        txbuf[2] = CMD_LINE_FOLLOW_L;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.LINEFOLLOWRIGHT_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_LINE_FOLLOW_R;
+                        txbuf[2] = CMD_LINE_FOLLOW_R;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.ENCLOSED_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_ENCLOSED;
+                        txbuf[2] = CMD_ENCLOSED;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.DEFENDER_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_DEFENDER;
+                        txbuf[2] = CMD_DEFENDER;
                     else if (msgBox[j].Contains("\"" + ScratchMessages.PUSH_MESSAGE + "\""))
-                        txbuf[2] = (Byte)CMD_PUSH;
+                        txbuf[2] = CMD_PUSH;
 
                    // If a segment matches no name, txbuf[2] keeps the command from the previous
                    // segment, or 0 if there was none, and that value is sent again.
