@@ -109,7 +109,7 @@ namespace tordeNex
                         ACC_Z = buffer[p + CMD_DATA_0 + 2];
                         decimal AccelX_num = ((decimal)ACC_X - 128) * 0.016M, AccelY_num = ((decimal)ACC_Y - 128) * 0.016M, AccelZ_num = ((decimal)ACC_Z - 128) * 0.016M;
                         string m_acelx, m_acely, m_acelz;
-                        decimal m_decimalropens, m_decimalropens1, m_decimalropens2;
+                        decimal m_decimalx, m_decimaly, m_decimalz;
 
                         // Generar cadenas de número negativo
                         if (AccelX_num < 0) m_acelx = "-";
@@ -121,20 +121,20 @@ namespace tordeNex
 
                         
                         // Sacar la parte fraccionaria
-                        m_decimalropens = Math.Abs((AccelX_num - (int)AccelX_num) * 10);    // Dividirla entre 10 (1 decimal)
+                        m_decimalx = Math.Abs((AccelX_num - (int)AccelX_num) * 10);    // Dividirla entre 10 (1 decimal)
                         AccelX_num = Math.Abs((int)AccelX_num);  // El entero en valor absoluto
-                        m_decimalropens = (int)m_decimalropens;   // Sacar el entero de la fracción
-                        m_decimalropens1 = Math.Abs((AccelY_num - (int)AccelY_num) * 10);    // Dividirla entre 10 (1 decimal)
+                        m_decimalx = (int)m_decimalx;   // Sacar el entero de la fracción
+                        m_decimaly = Math.Abs((AccelY_num - (int)AccelY_num) * 10);    // Dividirla entre 10 (1 decimal)
                         AccelY_num = Math.Abs((int)AccelY_num);  // El entero en valor absoluto
-                        m_decimalropens1 = (int)m_decimalropens1;   // Sacar el entero de la fracción
-                        m_decimalropens2 = Math.Abs((AccelZ_num - (int)AccelZ_num) * 10);    // Dividirla entre 10 (1 decimal)
+                        m_decimaly = (int)m_decimaly;   // Sacar el entero de la fracción
+                        m_decimalz = Math.Abs((AccelZ_num - (int)AccelZ_num) * 10);    // Dividirla entre 10 (1 decimal)
                         AccelZ_num = Math.Abs((int)AccelZ_num);  // El entero en valor absoluto
-                        m_decimalropens2 = (int)m_decimalropens2;   // Sacar el entero de la fracción
+                        m_decimalz = (int)m_decimalz;   // Sacar el entero de la fracción
                         MOT_END = buffer[p + CMD_DATA_0 + 3];
                         
-                        datos_sensores = "sensor-update \"" + ScratchMessages.X_AXIS + "\" " + m_acelx + AccelX_num + "." + m_decimalropens + " " +
-                                        "\"" + ScratchMessages.Y_AXIS + "\" " + m_acely + AccelY_num + "." + m_decimalropens1 + " " +
-                                        "\"" + ScratchMessages.Z_AXIS + "\" " + m_acelz + AccelZ_num + "." + m_decimalropens2 +
+                        datos_sensores = "sensor-update \"" + ScratchMessages.X_AXIS + "\" " + m_acelx + AccelX_num + "." + m_decimalx + " " +
+                                        "\"" + ScratchMessages.Y_AXIS + "\" " + m_acely + AccelY_num + "." + m_decimaly + " " +
+                                        "\"" + ScratchMessages.Z_AXIS + "\" " + m_acelz + AccelZ_num + "." + m_decimalz +
                                         " \"Motor End\" " + MOT_END + " ";
                         byteData[0] = 0x00;
                         byteData[1] = 0x00;
@@ -247,7 +247,7 @@ namespace tordeNex
                         Data[8] = this.status_data.radius;
                         Data[9] = this.status_data.frequency;
                         this.ack++;
-                        if ((byte)1 == this.radio.SendScratchMessage(Data))
+                        if (1 == this.radio.SendScratchMessage(Data))
                         {
                             timer1.Enabled = false;
                             GartaviaMessageBox.Show(ScratchMessages.START_ERROR, ScratchMessages.COMMUNICATIONS, MessageBoxButtons.OK, MessageBoxIcon.Stop);
@@ -272,9 +272,9 @@ namespace tordeNex
            if (!radio.RadioIsRunning())
            {
                byte canal = System.Convert.ToByte(nudChannel.Value);
-               byte velocidad = (byte)(2);
+               byte direccion = 2;
 
-               if (radio.StartRadio(canal, velocidad))
+               if (radio.StartRadio(canal, direccion))
                {
                    try
                    {
@@ -500,7 +500,7 @@ namespace tordeNex
                    Data[8] = this.status_data.radius;
                    Data[9] = this.status_data.frequency;
                    this.ack++;
-                   if ((byte)1 == this.radio.SendScratchMessage(Data))
+                   if (1 == this.radio.SendScratchMessage(Data))
                    {
                        timer1.Enabled = false;
                        GartaviaMessageBox.Show(ScratchMessages.START_ERROR, ScratchMessages.COMMUNICATIONS, MessageBoxButtons.OK, MessageBoxIcon.Stop);
@@ -551,21 +551,21 @@ namespace tordeNex
        }
        private char[] Int2Hex(int number)
        {
-           char[] description = { '0', '0' };
-           int local = Convert.ToInt32(number / 16);
-           int local1 = number - (local * 16);
-           if (local == 16) local = 0;
-           if (local > 9)
-               description[0] = Convert.ToChar(local + DEC_TO_HEX);
+           char[] digits = { '0', '0' };
+           int high = number / 16;
+           int low = number - (high * 16);
+           if (high == 16) high = 0;
+           if (high > 9)
+               digits[0] = Convert.ToChar(high + DEC_TO_HEX);
            else
-               description[0] = Convert.ToChar(local + DEC_TO_CHAR);
+               digits[0] = Convert.ToChar(high + DEC_TO_CHAR);
 
-           if (local1 == 16) local1 = 0;
-           if (local1 > 9)
-               description[1] = Convert.ToChar(local1 + DEC_TO_HEX);
+           if (low == 16) low = 0;
+           if (low > 9)
+               digits[1] = Convert.ToChar(low + DEC_TO_HEX);
            else
-               description[1] = Convert.ToChar(local1 + DEC_TO_CHAR);
-           return description;
+               digits[1] = Convert.ToChar(low + DEC_TO_CHAR);
+           return digits;
        }
        private int Hex2Dec(char number)
        {
