@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Windows.Forms;
 using lib_nrf24lu1_RF;
 
 namespace Gartavia.Radio
@@ -59,9 +61,18 @@ namespace Gartavia.Radio
 			return rfManager.Start(channel, dir);
 		}
 
+		/// <summary>
+		/// Apaga la radio y vuelve cuando el hilo lector ha terminado, tras su lectura en curso (1 s
+		/// como mucho). Un buffer ya leído espera en Invoke a este hilo: se le deja pasar.
+		/// </summary>
 		public void StopRadio()
 		{
 			rfManager.Stop();
+			while (rfManager.RFIsRunning())
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
 		}
 
 		public bool RadioIsRunning()

@@ -109,6 +109,21 @@ namespace Gartavia.Tests
         }
 
         [Fact]
+        public void ReconnectsWhenScratchDrops()
+        {
+            Devices.Plug();
+            using (var scratch = new ScratchPeer())
+                Host((host, panel) =>
+                {
+                    Connect(panel, scratch);
+                    scratch.Drop();
+                    Ui.Until(() => scratch.Poll());
+                    Assert.Equal(new[] { "on 8 2", "off", "on 8 2" }, Devices.LogLines().Where(l => !l.StartsWith("frame")));
+                    Assert.True(panel.Field<Button>("btDisconnect").Enabled);
+                });
+        }
+
+        [Fact]
         public void AsksBeforeClosingARunningRadio()
         {
             Devices.Plug();
