@@ -63,7 +63,8 @@ namespace Gartavia.Radio
 
 		/// <summary>
 		/// Apaga la radio y vuelve cuando el hilo lector ha terminado, tras su lectura en curso (1 s
-		/// como mucho). Un buffer ya leído espera en Invoke a este hilo: se le deja pasar.
+		/// como mucho). Un buffer ya leído espera en Invoke a este hilo: se le deja pasar. Mientras
+		/// espera corren los mensajes de la ventana, también los temporizadores que el llamante no pare antes.
 		/// </summary>
 		public void StopRadio()
 		{

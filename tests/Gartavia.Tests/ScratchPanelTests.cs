@@ -58,9 +58,14 @@ namespace Gartavia.Tests
                     Connect(panel, scratch);
                     Assert.False(panel.Field<Button>("btConnect").Enabled);
                     Assert.True(panel.Field<Button>("btDisconnect").Enabled);
+                    scratch.Send("broadcast \"go\"");
+                    Ui.Until(() => Devices.Frames().Any());
+                    // A user's pause: Mono's mouse-hover timer, set as the window opened, runs out and no longer holds back the panel's ticks.
+                    Ui.Pump(600);
                     panel.Press("btDisconnect");
-                    Assert.StartsWith("frame 01 E7", Devices.Frames().Last());
                     Ui.Until(() => Devices.LogLines().Last() == "off");
+                    // The stop is the last frame: no Scratch command is sent again while the radio stops.
+                    Assert.StartsWith("frame 01 E7", Devices.Frames().Last());
                     Assert.True(panel.Field<Button>("btConnect").Enabled);
                     Assert.False(panel.Field<Button>("btDisconnect").Enabled);
                 }

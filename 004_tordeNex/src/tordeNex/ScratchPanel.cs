@@ -29,6 +29,7 @@ namespace tordeNex
             {
                 if (System.Windows.Forms.DialogResult.Yes == GartaviaMessageBox.Show(ScratchMessages.WARNING_CLOSE + "\r\n" + ScratchMessages.CONTINUE, ScratchMessages.COMMUNICATIONS, MessageBoxButtons.YesNo, MessageBoxIcon.Warning))
                 {
+                    timer1.Enabled = false;
                     radio.StopRadio();
                     try
                     {
@@ -328,6 +329,7 @@ namespace tordeNex
 
         private void DisconnectSocket()
         {
+            timer1.Enabled = false;
             if (radio.RadioIsRunning())
             {
                 this.Data[2] = CMD_STOP;
